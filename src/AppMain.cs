@@ -52,8 +52,6 @@ namespace iAppli
 				appinfo[0].DefinedFontTexts = kArgusTexts;
 				appinfo[0].EnableMobaileButton = 0x1FFFF;
 
-				// The callback registers no natives but still returns true, so this game runs with
-				// no overridden methods.
 				appinfo[1].MethodCb   = ButasanDefinedApplicationOverrideMethods;
 				appinfo[1].DrawSkip = true;
 				appinfo[1].DefinedFontChars = kButasanChars;
@@ -125,6 +123,7 @@ namespace iAppli
 
 		static bool ButasanDefinedApplicationOverrideMethods(Dictionary<string, Method> natives)
 		{
+			natives.Add("Bu/M.initStage()V", new Bu.M._initStage());
 			return true;
 		}
 
@@ -134,6 +133,7 @@ namespace iAppli
 			// game's method exactly for the override to take effect. A second Add with the same
 			// key throws.
 			natives.Add("exerion/Enemy.reqSara()V", new exerion.Enemy._reqSara());
+			natives.Add("exerion/Enemy.reqCrister()V", new exerion.Enemy._reqCrister());
 			return true;
 		}
 

@@ -30,7 +30,7 @@ namespace iAppli.Tests
 		[Fact]
 		public void StartsTheChosenSlotWithItsTitleAndNatives()
 		{
-			Assert.Equal("SAMPLE SOFT ARGUS & FIELD COMBAT\nexerion/Enemy.reqSara()V\n", Run("2\n"));
+			Assert.Equal("SAMPLE SOFT ARGUS & FIELD COMBAT\nexerion/Enemy.reqSara()V\nexerion/Enemy.reqCrister()V\n", Run("2\n"));
 			Assert.Equal("サンプルソフト アーガス & フィールドコンバット\n", Run("", "ja-JP"));
 		}
 
@@ -38,8 +38,8 @@ namespace iAppli.Tests
 		public void AnswersMappedRequestsThroughTheSlotsProxy()
 		{
 			Assert.Equal(new[] { "0", "imode.gareso.net/vgame/argus/d: not mapped, no answer" },
-				Run("2\nhttp://imode.gareso.net/sc/?score=120\nimode.gareso.net/vgame/argus/d\n").Split('\n')[2..4]);
-			Assert.Equal("2", Run("0\nimode.gareso.net/vgame/argus/d\n").Split('\n')[1]);
+				Run("2\nhttp://imode.gareso.net/sc/?score=120\nimode.gareso.net/vgame/argus/d\n").Split('\n')[^3..^1]);
+			Assert.Equal("2", Run("0\nimode.gareso.net/vgame/argus/d\n").Split('\n')[^2]);
 		}
 	}
 }
