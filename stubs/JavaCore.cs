@@ -2,6 +2,7 @@
 // written in C#, and answers the games' HTTP requests through the slot's proxy, with no network.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 
 namespace JavaCore
@@ -32,20 +33,16 @@ namespace JavaCore
 		public byte[] HttpPost(Environment env, string url)
 		{
 			var path = url.StartsWith("http://") ? url.Substring(7) : url;
-			foreach (var prefix in HttpPaths.Keys) {
-				if (path.StartsWith(prefix)) {
-					var query = new Hashtable();
-					var q = path.IndexOf('?');
-					if (q >= 0) {
-						foreach (var pair in path.Substring(q + 1).Split('&')) {
-							var nv = pair.Split('=', 2);
-							query[WebUtility.UrlDecode(nv[0])] = nv.Length > 1 ? WebUtility.UrlDecode(nv[1]) : "";
-						}
-					}
-					return Proxy(env, url, query);
+			if (!HttpPaths.Keys.Any(path.StartsWith)) return null;
+			var query = new Hashtable();
+			var q = path.IndexOf('?');
+			if (q >= 0) {
+				foreach (var pair in path.Substring(q + 1).Split('&')) {
+					var nv = pair.Split('=', 2);
+					query[WebUtility.UrlDecode(nv[0])] = nv.Length > 1 ? WebUtility.UrlDecode(nv[1]) : "";
 				}
 			}
-			return null;
+			return Proxy(env, url, query);
 		}
 	}
 
