@@ -78,6 +78,13 @@ namespace iAppli
 					}
 					thiz.jc.static_fields[78].SetInt(stageOld[cityBackgroundNo]);
 
+					// The part already in the chosen slot is disposed before it is replaced, as in the
+					// reload below.
+					if (bg[37 * (2 + cityBackgroundNo)] != null) {
+						var oldPart = bg[37 * (2 + cityBackgroundNo)] as JavaCore.JavaObject;
+						env.DataStack.Push(oldPart);
+						env.ExecuteFromNative(oldPart.jc.methods[10]); // g_BG disposeMainGraphics()
+					}
 					env.DataStack.Push(thiz);
 					// Each background occupies a block of 37 entries starting at 37 * (2 + id).
 					// This loads the first part of the chosen background.

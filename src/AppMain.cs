@@ -372,9 +372,10 @@ namespace iAppli
 					var random = thiz.jc.static_fields[3].GetObject() as JavaObject;
 
 					// Calls the game's random once before the loop, which advances the generator
-					// once.
+					// once; its result is discarded.
 					env.DataStack.Push(random);
 					env.ExecuteFromNative(random.jc.methods[13]); // random
+					env.DataStack.Pop();
 
 					// Resets enemy slots 0 to 5 only; slots 8 and 9 are handled after the loop.
 					for (var i = 0; i < 6; i++) {

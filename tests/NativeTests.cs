@@ -90,7 +90,8 @@ namespace iAppli.Tests
 		{
 			var thiz = Enemy(field56, field5, 0, -5, 15, 16, -1, int.MinValue, 100);
 			thiz.jc.static_fields[39] = new JavaValue(new byte[] { 0xF0, 0x00, 0x7F, 0x80, 20, 0xFF });
-			Execute(new Environment(new VM(), 0), Native("ExdxqDefinedApplicationOverrideMethods", "exerion/Enemy.reqSara()V"), thiz);
+			var env = new Environment(new VM(), 0);
+			Execute(env, Native("ExdxqDefinedApplicationOverrideMethods", "exerion/Enemy.reqSara()V"), thiz);
 
 			var f = thiz.jc.static_fields;
 			Assert.Equal(new[] { 2, 2, 2, 2, 2, 2, 1, 1, enemy8, 0 }, f[13].GetIntArray());
@@ -99,6 +100,7 @@ namespace iAppli.Tests
 			Assert.All(f[17].GetIntArray()[..6], h => Assert.Equal(hitSpeed, h));
 			Assert.Equal(new[] { 3, 7, -8, 7, -8, -4 }, f[18].GetIntArray()[..6]);
 			Assert.Equal(field5 + 1, f[5].GetInt());
+			Assert.Empty(env.DataStack);
 		}
 
 		[Theory]
