@@ -368,7 +368,7 @@ namespace iAppli
 					var currentY = thiz.jc.static_fields[16].GetIntArray();
 					var hitSpeed = thiz.jc.static_fields[17].GetIntArray();
 					var enemy = thiz.jc.static_fields[13].GetIntArray();
-					var moveTypeY = thiz.jc.static_fields[18].GetIntArray();
+					var moveTiming = thiz.jc.static_fields[18].GetIntArray();
 					var random = thiz.jc.static_fields[3].GetObject() as JavaObject;
 
 					// Calls the game's random once before the loop, which advances the generator
@@ -410,7 +410,7 @@ namespace iAppli
 						// Masking with int.MaxValue clears the sign bit so that % 16 gives 0..15,
 						// and the result is -8..7. For example, -5 becomes 2147483643, and 11 - 8
 						// gives 3.
-						moveTypeY[i] = (env.DataStack.PopInt() & int.MaxValue) % 16 - 8;
+						moveTiming[i] = (env.DataStack.PopInt() & int.MaxValue) % 16 - 8;
 					}
 
 					if (thiz.jc.static_fields[5].GetInt() != 8 && enemy[8] > 0) {
@@ -450,7 +450,7 @@ namespace iAppli
 					var exCLS = thiz.jc.constants[217].GetObject() as JavaClass;
 
 
-					var enemyType = thiz.jc.static_fields[38].GetObjectArray();
+					var patterns = thiz.jc.static_fields[38].GetObjectArray();
 					var position = thiz.jc.static_fields[11].GetShortArray();
 
 					var x = thiz.jc.static_fields[14].GetIntArray();
@@ -469,15 +469,15 @@ namespace iAppli
 					var level = env.DataStack.PopInt() & 0x3F;
 					env.DataStack.Push(random);
 					env.ExecuteFromNative(random.jc.methods[13]); // random
-					var mod = env.DataStack.PopInt() & 3;
+					var pattern = env.DataStack.PopInt() & 3;
 					// A raw 3 is folded into 0, so pattern 0 comes up half the time and patterns 1
 					// and 2 a quarter each.
-					if (mod > 2) mod = 0;
+					if (pattern > 2) pattern = 0;
 
 					for (var i = 0; i < 6; i++) {
 						enemy[i]  = 0x01;
 						x[i]         = 0;
-						var p = enemyType[mod] as byte[];
+						var p = patterns[pattern] as byte[];
 						// Starting Y is level + 30 plus a signed offset. The value is written both
 						// as the start position and as the move target.
 						moveTypeY[i] = y[i]  = level + 30 + (sbyte)p[i];
@@ -504,10 +504,10 @@ namespace iAppli
 
 					// Enemy 0 always moves first. Patterns 1 and 2 add further leaders.
 					moveTiming[0] = 1;
-					if (mod == 1) {
+					if (pattern == 1) {
 						moveTiming[3] = 1;
 					}
-					if (mod == 2) {
+					if (pattern == 2) {
 						moveTiming[2] = 1;
 						moveTiming[4] = 1;
 					}
