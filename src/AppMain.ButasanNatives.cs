@@ -103,10 +103,10 @@ namespace iAppli
 								// The old part's graphics are disposed before its entry is
 								// replaced with the new background's part.
 								if (bg[37 * (2 + i) + j] != null) {
-									var jObject = bg[37 * (2+i) + j] as JavaCore.JavaObject;
+									var oldPart = bg[37 * (2+i) + j] as JavaCore.JavaObject;
 									// BG オブジェクトの場合
-									env.DataStack.Push(jObject);
-									env.ExecuteFromNative(jObject.jc.methods[10]); // g_BG disposeMainGraphics()
+									env.DataStack.Push(oldPart);
+									env.ExecuteFromNative(oldPart.jc.methods[10]); // g_BG disposeMainGraphics()
 									bg[37 * (2 + i) + j] = null;
 								}
 								if(bgParts[37 * (2 + stageOld[i]) + j] != 0) {
@@ -145,21 +145,21 @@ namespace iAppli
 						}else{			//敵基地初期化
 							// Column 0 of kBPOS is the base type, and -1 means the slot is unused.
 							// Types 2..5 map to stageOld[0..3].
-							var i2 = kBPOS[stage-1][i-2][0];
-							ter.fields[0].SetInt(i2);
-							if (i2 != -1) {
+							var baseType = kBPOS[stage-1][i-2][0];
+							ter.fields[0].SetInt(baseType);
+							if (baseType != -1) {
 								ter.fields[3].SetInt(kBPOS[stage - 1][i - 2][1]);
 								ter.fields[4].SetInt(kBPOS[stage - 1][i - 2][2]);
-								ter.fields[6].SetInt(kBSPEC[stageOld[i2 - 2]][0]);
-								ter.fields[7].SetInt(kBSPEC[stageOld[i2 - 2]][1]);
-								ter.fields[8].SetInt(kBSPEC[stageOld[i2 - 2]][2]);
+								ter.fields[6].SetInt(kBSPEC[stageOld[baseType - 2]][0]);
+								ter.fields[7].SetInt(kBSPEC[stageOld[baseType - 2]][1]);
+								ter.fields[8].SetInt(kBSPEC[stageOld[baseType - 2]][2]);
 								env.DataStack.Push(thiz);
 								env.DataStack.Push(i);
 								env.DataStack.Push(1); // i_cartrouble_pm.att(II)I
 								env.ExecuteFromNative(thiz.jc.methods[31]);
 								// The base rating plus att/30 is capped at 20. For example, 15 +
 								// 90/30 = 18.
-								ter.fields[15].SetInt(Math.Min(20, kBSPEC[stageOld[i2 - 2]][3] + env.DataStack.PopInt() / 30));
+								ter.fields[15].SetInt(Math.Min(20, kBSPEC[stageOld[baseType - 2]][3] + env.DataStack.PopInt() / 30));
 							}
 						}
 						// These resets run for every base after the per-type setup and overwrite
