@@ -198,8 +198,7 @@ namespace iAppli
 							env.DataStack.Push(thiz);
 							env.DataStack.Push(i);
 							env.ExecuteFromNative(thiz.jc.methods[29]); //checkMapChip(I)
-							var ckc = env.DataStack.PopInt();
-							if (ckc == 0) break; // 移動できるならそこから先へ
+							if (env.DataStack.PopInt() == 0) break; // 移動できるならそこから先へ
 						}
 					}
 					// Bullet slots are 17..24; slot 16 is not touched here.
