@@ -517,9 +517,8 @@ namespace iAppli
 					thiz.jc.static_fields[7].SetInt(0);
 					thiz.jc.static_fields[8].SetInt(2);
 
-					// The bound is (12 >> 1) * 7 = 42, so 21 x/y pairs are written. position must
-					// hold at least 42 shorts.
-					for (var i = 0; i < (0xC >> 1) * 7; i += 2) {
+					// 21 x/y pairs are written, so position must hold at least 42 shorts.
+					for (var i = 0; i < 42; i += 2) {
 						position[i]   = (short)(level + 30);
 						position[i+1] = -10;
 					}
